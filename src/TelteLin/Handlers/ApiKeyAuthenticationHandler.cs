@@ -1,0 +1,72 @@
+using TelteLin.Models;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
+using System.Linq;
+using System.Security.Claims;
+using System.Text.Encodings.Web;
+using System.Threading.Tasks;
+
+namespace TelteLin.Handlers
+{
+    public class ApiKeyAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
+    {
+        private readonly ILogger<ApiKeyAuthenticationHandler> _logger;
+
+        public ApiKeyAuthenticationHandler(
+            IOptionsMonitor<AuthenticationSchemeOptions> options,
+            ILoggerFactory logger,
+            UrlEncoder encoder,
+            ILogger<ApiKeyAuthenticationHandler> logger2)
+            : base(options, logger, encoder)
+        {
+            _logger = logger2;
+        }
+
+        protected override Task<AuthenticateResult> HandleAuthenticateAsync()
+        {
+            var _authConfig = TalmeRiaRuntimeManager.AuthConfig.ApiKey;
+            if (_authConfig == null || !_authConfig.Enabled)
+            {
+                return Task.FromResult(AuthenticateResult.NoResult());
+            }
+
+            // 检查请求头中是否包含 API Key
+            if (!Request.Headers.TryGetValue(_authConfig.HeaderName, out var apiKey))
+            {
+                return Task.FromResult(AuthenticateResult.NoResult());
+            }
+
+            var providedKey = apiKey.ToString();
+            if (string.IsNullOrEmpty(providedKey))
+            {
+                return Task.FromResult(AuthenticateResult.NoResult());
+            }
+
+            // 验证 API Key
+            var validKeys = _authConfig.Keys;
+            if (validKeys == null || !validKeys.ContainsValue(providedKey))
+            {
+                _logger?.LogWarning("ApiKey 验证失败");
+                return Task.FromResult(AuthenticateResult.Fail("Invalid API Key"));
+            }
+
+            // 获取对应的名称
+            var keyName = validKeys.FirstOrDefault(k => k.Value == providedKey).Key;
+
+            var claims = new[]
+            {
+                new Claim(ClaimTypes.Name, keyName),
+                new Claim(ClaimTypes.AuthenticationMethod, "ApiKey"),
+                new Claim("api_key", keyName)
+            };
+
+            var identity = new ClaimsIdentity(claims, Scheme.Name);
+            var principal = new ClaimsPrincipal(identity);
+            var ticket = new AuthenticationTicket(principal, Scheme.Name);
+
+            _logger?.LogInformation("ApiKey 认证成功：{KeyName}", keyName);
+            return Task.FromResult(AuthenticateResult.Success(ticket));
+        }
+    }
+}
