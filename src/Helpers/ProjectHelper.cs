@@ -130,7 +130,7 @@ namespace TelteLin.Helpers
             string filePath = System.IO.Path.Combine(SampleHelper.BaseDir, ProjectHelper.GetProjectName() + ".ling.xml");
             xmlDoc.Save(filePath);
 
-            SampleLoggerHelper.WarnrningLog("=>生成精简xml注解文档:" + ProjectHelper.GetProjectName() + ".ling.xml");
+            LoggerHelper.WarnrningLog("=>生成精简xml注解文档:" + ProjectHelper.GetProjectName() + ".ling.xml");
         }
         /// <summary>
         /// 合并xml文档

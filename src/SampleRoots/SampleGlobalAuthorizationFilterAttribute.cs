@@ -1,7 +1,6 @@
 using TelteLin;
 using TelteLin.Helpers;
 using TelteLin.Models;
-using TalmeRiaRuntimeManager;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Controllers;
@@ -24,7 +23,7 @@ namespace TelteLin.SampleRoots
             var logger = LoggerHelper.ResolveFilterLogger(context);
             logger.LogDebug(LoggerHelper.AuthorEvent, "游客记录");
             //记录游客请求时间
-            context.HttpContext.Items[MemoryCacheModel.LogStart] = DateTime.Now;
+            context.HttpContext.Items[TalmeRiaRuntimeManager.MemoryCacheModel.LogStart] = DateTime.Now;
 
             //是否允许匿名访问
             var isMethodAnonymous = (context.ActionDescriptor as ControllerActionDescriptor).MethodInfo.GetCustomAttributes(typeof(AllowAnonymousAttribute), true).Any();
@@ -32,13 +31,13 @@ namespace TelteLin.SampleRoots
             if (!isMethodAnonymous && !isClassAnonymous)
             {
                 //获取上下文中的用户Id
-                var userId = context.HttpContext.Items?.FirstOrDefault(f => f.Key == MemoryCacheModel.SysUserId).Value?.ToString();
+                var userId = context.HttpContext.Items?.FirstOrDefault(f => f.Key == TalmeRiaRuntimeManager.MemoryCacheModel.SysUserId).Value?.ToString();
 
                 //获取请求头中的token
                 var token = context.HttpContext.Request.Headers.FirstOrDefault(f => f.Key == "Authorization").Value.ToString();
 
                 //redis中取出用户token信息
-                var sysToken = RedisHelper.HGet(MemoryCacheModel.SysToken, userId);
+                var sysToken = RedisHelper.HGet(TalmeRiaRuntimeManager.MemoryCacheModel.SysToken, userId);
                 //请求token与缓存token不一样
                 if (!string.IsNullOrEmpty(token) && !string.IsNullOrEmpty(sysToken) && token != sysToken)
                 {
@@ -47,7 +46,7 @@ namespace TelteLin.SampleRoots
                 }
                 var requestUrl = context.HttpContext.Request.Path.Value.ToLower();
                 //redis中取出当前用户的角色
-                var rolesInfo = RedisHelper.HGet<List<BaseRoots.BaseRole>>(MemoryCacheModel.SysUserRole, userId);
+                var rolesInfo = RedisHelper.HGet<List<BaseRoots.BaseRole>>(TalmeRiaRuntimeManager.MemoryCacheModel.SysUserRole, userId);
                 if (rolesInfo == null || rolesInfo.Count == 0)
                 {
                     context.Result = new OkObjectResult(new ResponceBody(40002, "角色未分配"));
@@ -58,7 +57,7 @@ namespace TelteLin.SampleRoots
                 //获取所有角色的URL访问权限
                 foreach (var item in rolesInfo)
                 {
-                    var roleRoutes = RedisHelper.HGet<List<BaseRoots.BaseRoute>>(MemoryCacheModel.SysRoleRoute, item.Id.ToString());
+                    var roleRoutes = RedisHelper.HGet<List<BaseRoots.BaseRoute>>(TalmeRiaRuntimeManager.MemoryCacheModel.SysRoleRoute, item.Id.ToString());
                     if (roleRoutes != null && roleRoutes.Count > 0)
                     {
                         urlList.AddRange(roleRoutes);

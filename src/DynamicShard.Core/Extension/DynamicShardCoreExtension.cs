@@ -7,6 +7,7 @@ using TelteLin.DynamicShard.Models;
 using TelteLin.DynamicShard.Models.Enum;
 using TelteLin.Models;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.SqlServer.Infrastructure.Internal;
@@ -33,6 +34,7 @@ namespace TelteLin.DynamicShard.Core.Extension
         /// <returns></returns>
         public static IServiceCollection AddDynamicSharding<TDbContext>(this IServiceCollection services, Action<DynamicShardSettings<TDbContext>> dynamicSettingsFunc) where TDbContext : DbContext, IDynamicShardtDbContext
         {
+            services.AddHttpContextAccessor();
             services.AddScoped<DynamicShardInfo>();
             services.AddScoped<DynamicShardOption>();
             services.TryAddScoped<IDynamicShardInfoGenerator, DynamicShardInfoGenerator>();
@@ -76,6 +78,8 @@ namespace TelteLin.DynamicShard.Core.Extension
                         DbContextOptionsBuilderSetting(optionsBuilder, dynamicShardOption);
                         optionsBuilder.ReplaceService<IModelCacheKeyFactory, DynamicShardModelCacheKeyFactory<TDbContext>>();
                         optionsBuilder.ReplaceService<IMigrationsAssembly, DynamicShardMigrationAssembly>();
+                        //每个分表的模型与迁移快照的表名不同，不视为待迁移的模型变更
+                        optionsBuilder.ConfigureWarnings(warnings => warnings.Ignore(RelationalEventId.PendingModelChangesWarning));
                     }
                 };
                 dynamicShardSettingsAction?.Invoke(importOptions);

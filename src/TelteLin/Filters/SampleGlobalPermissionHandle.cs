@@ -1,5 +1,4 @@
 using TelteLin.BaseRoots;
-using TelteLin.Exceptions;
 using TelteLin.Extensions;
 using TelteLin.Models;
 using TelteLin.SampleRoots;
@@ -35,7 +34,7 @@ namespace TelteLin.Filters
             {
                 throw new CommonException(new ResponceBody(41000, "Token好像被篡改"));
             }
-            _httpContextAccessor.HttpContext.Items.TryAdd("ClaimUserId", claimValue);
+            _httpContextAccessor.HttpContext.Items.TryAdd(TalmeRiaRuntimeManager.MemoryCacheModel.SysUserId, claimValue);
             context.Succeed(requirement);
         }
 

@@ -1,4 +1,3 @@
-using TelteLin.LoggerExtension;
 using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.Logging;

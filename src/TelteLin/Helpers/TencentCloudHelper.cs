@@ -1,5 +1,4 @@
 using TelteLin.Models;
-using Microsoft.IdentityModel.Tokens;
 using TencentCloud.Common;
 using TencentCloud.Common.Profile;
 using TencentCloud.Dnspod.V20210323;

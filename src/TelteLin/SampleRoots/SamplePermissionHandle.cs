@@ -37,7 +37,7 @@ namespace TelteLin.SampleRoots
                 throw new CommonException(new ResponceBody(40001, "Token好像被篡改", null));
             }
 
-            _httpContextAccessor.HttpContext.Items.TryAdd(SampleHelper.RSAPublicKey, userId);
+            _httpContextAccessor.HttpContext.Items.TryAdd(TalmeRiaRuntimeManager.MemoryCacheModel.SysUserId, userId);
             context.Succeed(requirement);
         }
 

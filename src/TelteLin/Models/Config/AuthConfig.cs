@@ -16,3 +16,15 @@ public class ApiKeyConfig
     public bool Enabled { get; set; } = true;
     public Dictionary<string, string> Keys { get; set; } = new();
 }
+
+public class JwtConfig
+{
+}
+
+public class OAuth2Config
+{
+}
+
+public class OpenIdConnectConfig
+{
+}
