@@ -40,4 +40,5 @@ CREATE USER IF NOT EXISTS 'teltelin'@'127.0.0.1' IDENTIFIED BY 'teltelin';
 GRANT ALL ON teltelin.* TO 'teltelin'@'127.0.0.1';
 SQL
 
-dotnet test TelteLin.slnx
+dotnet build TelteLin.slnx
+dotnet test TelteLin.slnx --no-build
