@@ -40,10 +40,10 @@ namespace TelteLin.Helpers
         public static string QueryRouteApiPrefix(string apiFullName,string controllerName) 
         {
            string[] apiSplit=apiFullName.Split('/');
-           int apiCount=Array.IndexOf(apiSplit,controllerName);
-            if (apiCount > 0) 
+           int controllerIndex=Array.IndexOf(apiSplit,controllerName);
+            if (controllerIndex > 0) 
             {
-              return string.Join("/",apiSplit.Take(apiCount));
+              return string.Join("/",apiSplit.Take(controllerIndex));
             }
             return string.Empty;
         }
@@ -192,8 +192,8 @@ namespace TelteLin.Helpers
         internal static string GetBaseClassControllerName(MethodInfo methodInfo)
         {
             Type baseClass = methodInfo.DeclaringType;
-            int classNadexIndex = baseClass.FullName.IndexOf(baseClass.Name);
-            string className = baseClass.FullName.Substring(0, classNadexIndex) + baseClass.Name;
+            int classNameIndex = baseClass.FullName.IndexOf(baseClass.Name);
+            string className = baseClass.FullName.Substring(0, classNameIndex) + baseClass.Name;
             return className;
         }
         /// <summary>
@@ -204,8 +204,8 @@ namespace TelteLin.Helpers
         internal static string GetControllerName(MethodInfo methodInfo)
         {
             Type baseClass = methodInfo.DeclaringType.BaseType;
-            int classNadexIndex = baseClass.FullName.IndexOf(baseClass.Name);
-            string className = baseClass.FullName.Substring(0, classNadexIndex) + baseClass.Name;
+            int classNameIndex = baseClass.FullName.IndexOf(baseClass.Name);
+            string className = baseClass.FullName.Substring(0, classNameIndex) + baseClass.Name;
             return className;
         }
         /// <summary>
@@ -216,8 +216,8 @@ namespace TelteLin.Helpers
         internal static string GetBaseClassDisplayName(MethodInfo methodInfo)
         {
             Type baseClass = methodInfo.DeclaringType;
-            int classNadexIndex = baseClass.FullName.IndexOf(baseClass.Name);
-            string className = baseClass.FullName.Substring(0, classNadexIndex) + baseClass.Name;
+            int classNameIndex = baseClass.FullName.IndexOf(baseClass.Name);
+            string className = baseClass.FullName.Substring(0, classNameIndex) + baseClass.Name;
             string displayName = className + "." + methodInfo.Name;
             return displayName;
         }

@@ -15,24 +15,24 @@ namespace TelteLin.Handlers
 
         public ApiKeyAuthenticationHandler(
             IOptionsMonitor<AuthenticationSchemeOptions> options,
-            ILoggerFactory logger,
+            ILoggerFactory loggerFactory,
             UrlEncoder encoder,
-            ILogger<ApiKeyAuthenticationHandler> logger2)
-            : base(options, logger, encoder)
+            ILogger<ApiKeyAuthenticationHandler> logger)
+            : base(options, loggerFactory, encoder)
         {
-            _logger = logger2;
+            _logger = logger;
         }
 
         protected override Task<AuthenticateResult> HandleAuthenticateAsync()
         {
-            var _authConfig = TalmeRiaRuntimeManager.AuthConfig.ApiKey;
-            if (_authConfig == null || !_authConfig.Enabled)
+            var apiKeyConfig = TalmeRiaRuntimeManager.AuthConfig.ApiKey;
+            if (apiKeyConfig == null || !apiKeyConfig.Enabled)
             {
                 return Task.FromResult(AuthenticateResult.NoResult());
             }
 
             // 检查请求头中是否包含 API Key
-            if (!Request.Headers.TryGetValue(_authConfig.HeaderName, out var apiKey))
+            if (!Request.Headers.TryGetValue(apiKeyConfig.HeaderName, out var apiKey))
             {
                 return Task.FromResult(AuthenticateResult.NoResult());
             }
@@ -44,7 +44,7 @@ namespace TelteLin.Handlers
             }
 
             // 验证 API Key
-            var validKeys = _authConfig.Keys;
+            var validKeys = apiKeyConfig.Keys;
             if (validKeys == null || !validKeys.ContainsValue(providedKey))
             {
                 _logger?.LogWarning("ApiKey 验证失败");

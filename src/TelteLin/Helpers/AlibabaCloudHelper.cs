@@ -31,7 +31,7 @@ namespace TelteLin.Helpers
         /// <summary>
         /// 使用AK&SK初始化账号Client
         /// </summary>
-        private static Client CreateCilentExtension()
+        private static Client CreateClient()
         {
             Config config = new Config
             {
@@ -50,7 +50,7 @@ namespace TelteLin.Helpers
                 throw new CommonException(new ResponceBody(65000, "手机号码验证不通过", null));
             }
 
-            Client client = CreateCilentExtension();
+            Client client = CreateClient();
             SendSmsRequest sendSmsRequest = new SendSmsRequest()
             {
                 PhoneNumbers = userPhone,

@@ -40,7 +40,7 @@ namespace TelteLin.Helpers
         
         public static string SmsSdkAppId { get; set; }
 
-        private static Credential CreateCilent()
+        private static Credential CreateCredential()
         {
             return new Credential
             {
@@ -61,7 +61,7 @@ namespace TelteLin.Helpers
             httpProfile.Endpoint = ("sms.tencentcloudapi.com");
             clientProfile.HttpProfile = httpProfile;
             // 实例化要请求产品的client对象,clientProfile是可选的
-            SmsClient client = new SmsClient(CreateCilent(), "ap-beijing", clientProfile);
+            SmsClient client = new SmsClient(CreateCredential(), "ap-beijing", clientProfile);
             // 实例化一个请求对象,每个接口都会对应一个request对象
             SendSmsRequest req = new SendSmsRequest();
 
@@ -94,7 +94,7 @@ namespace TelteLin.Helpers
             HttpProfile httpProfile = new HttpProfile();
             httpProfile.Endpoint = "dnspod.tencentcloudapi.com";
             clientProfile.HttpProfile = httpProfile;
-            DnspodClient client = new DnspodClient(CreateCilent(), "ap-beijing", clientProfile);
+            DnspodClient client = new DnspodClient(CreateCredential(), "ap-beijing", clientProfile);
 
 
             //先进行是否已存在的txt检测
@@ -118,14 +118,14 @@ namespace TelteLin.Helpers
         /// 删除txt解析记录
         /// </summary>
         /// <param name="domain">根域名，如baidu.com</param>
-        /// <param name="recordId">记录the解析id</param>
+        /// <param name="recordId">记录的解析id</param>
         public static async Task DomainRemoveTxtRecord(string domain, string recordId)
         {
             ClientProfile clientProfile = new ClientProfile();
             HttpProfile httpProfile = new HttpProfile();
             httpProfile.Endpoint = "dnspod.tencentcloudapi.com";
             clientProfile.HttpProfile = httpProfile;
-            DnspodClient client = new DnspodClient(CreateCilent(), "ap-beijing", clientProfile);
+            DnspodClient client = new DnspodClient(CreateCredential(), "ap-beijing", clientProfile);
 
 
             //先进行是否已存在的txt检测
