@@ -85,8 +85,8 @@ namespace TelteLin.Midllewares
 
             var errorConfig = statusCode switch
             {
-                403 => _options.ForbiddenResponse,
-                401 => _options.UnauthorizedResponse,
+                StatusCodes.Status403Forbidden => _options.ForbiddenResponse,
+                StatusCodes.Status401Unauthorized => _options.UnauthorizedResponse,
                 _ => null
             };
 

@@ -20,7 +20,7 @@ namespace TelteLin.Options
         /// <summary>
         /// 需要拦截的状态码
         /// </summary>
-        public List<int> InterceptStatusCodes { get; set; } = new() { 401, 403 };
+        public List<int> InterceptStatusCodes { get; set; } = new() { StatusCodes.Status401Unauthorized, StatusCodes.Status403Forbidden };
 
         /// <summary>
         /// 未认证(401)时的响应

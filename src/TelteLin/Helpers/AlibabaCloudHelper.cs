@@ -3,6 +3,7 @@ using AlibabaCloud.SDK.Dysmsapi20170525;
 using AlibabaCloud.SDK.Dysmsapi20170525.Models;
 using AlibabaCloud.TeaUtil.Models;
 using TelteLin.Models;
+using Microsoft.AspNetCore.Http;
 
 namespace TelteLin.Helpers
 {
@@ -60,7 +61,7 @@ namespace TelteLin.Helpers
             };
             RuntimeOptions runtime = new RuntimeOptions();
             var res = client.SendSmsWithOptions(sendSmsRequest, runtime);
-            if (res.StatusCode == 200)
+            if (res.StatusCode == StatusCodes.Status200OK)
             {
                 return "短信已发送，服务器保密";
             }
