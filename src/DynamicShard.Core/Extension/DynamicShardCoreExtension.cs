@@ -64,7 +64,7 @@ namespace TelteLin.DynamicShard.Core.Extension
         /// <param name="dynamicShardSettingsAction"></param>
         internal static Func<IServiceProvider, DynamicShardSettings<TDbContext>> ConfigShardingConnectionType<TDbContext>(this Action<DynamicShardSettings<TDbContext>> dynamicShardSettingsAction) where TDbContext : DbContext, IDynamicShardtDbContext
         {
-            var ConfigureDb = new Func<IServiceProvider, DynamicShardSettings<TDbContext>>((serviceProvider) =>
+            return new Func<IServiceProvider, DynamicShardSettings<TDbContext>>((serviceProvider) =>
             {
                 var importOptions = new DynamicShardSettings<TDbContext>()
                 {
@@ -85,7 +85,6 @@ namespace TelteLin.DynamicShard.Core.Extension
                 dynamicShardSettingsAction?.Invoke(importOptions);
                 return importOptions;
             });
-            return ConfigureDb;
         }
 
 

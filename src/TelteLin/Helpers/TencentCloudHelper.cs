@@ -58,7 +58,7 @@ namespace TelteLin.Helpers
             ClientProfile clientProfile = new ClientProfile();
             // 实例化一个Http选项，可选的，没有特殊需求可以跳过
             HttpProfile httpProfile = new HttpProfile();
-            httpProfile.Endpoint = ("sms.tencentcloudapi.com");
+            httpProfile.Endpoint = "sms.tencentcloudapi.com";
             clientProfile.HttpProfile = httpProfile;
             // 实例化要请求产品的client对象,clientProfile是可选的
             SmsClient client = new SmsClient(CreateCredential(), "ap-beijing", clientProfile);
@@ -109,7 +109,7 @@ namespace TelteLin.Helpers
             req.Domain = domain;
             req.RecordLine = "默认";
             req.Value = recordValue;
-            req.SubDomain = $"_acme-challenge_dnshelp";
+            req.SubDomain = "_acme-challenge_dnshelp";
             CreateTXTRecordResponse response = await client.CreateTXTRecord(req);
             return response.RecordId + "";
         }
